@@ -168,7 +168,7 @@ namespace HoaDonTT78.Helpers
             }
             catch (Exception ex)
             {
-                Logs.WriteToLogFile("CreateDirectory - path: " + path + " - ERROR: " + ex.Message);
+                Logs.WriteToLogFile("GetFolderEmail - path: " + path + " - ERROR: " + ex.Message);
             }
 
             return string.Empty;
@@ -242,10 +242,10 @@ namespace HoaDonTT78.Helpers
             Random rnd = new Random();
             for (int k = 0; k < intNumOfChar; k++)
             {
-                // Random.Next excludes its upper bound and that bound is already Length - 1, so
-                // the last character of the set is never chosen. Each call seeds a new Random from
-                // the clock, so calls made close together can return the same code.
-                otp = otp + otpCharacters.Substring(rnd.Next(0, otpCharacters.Length - 1), 1);
+                // Random.Next excludes its upper bound, so Length lets every character be chosen.
+                // Each call seeds a new Random from the clock, so calls made close together can
+                // return the same code.
+                otp = otp + otpCharacters.Substring(rnd.Next(0, otpCharacters.Length), 1);
             }
             return otp;
         }

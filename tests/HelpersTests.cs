@@ -112,6 +112,7 @@ namespace HoaDonTT78.Helpers.Tests
             Assert.Equal(string.Empty, Utils.GetFolderEmail(@"C:\inbox\other\a@b.vn.xml"));
             Assert.Equal(string.Empty, Utils.GetFolderEmail(@"a@b.vn\hd.xml"));
             Assert.Equal(string.Empty, Utils.GetFolderEmail(null));
+            Assert.Contains("GetFolderEmail - path:  - ERROR: ", ReadLog());
 
             Assert.Equal("hd.xml", Utils.GetFileName(@"C:\inbox\a@b.vn\hd.xml"));
             Assert.Equal(string.Empty, Utils.GetFileName(null));
@@ -158,6 +159,7 @@ namespace HoaDonTT78.Helpers.Tests
             var code = Utils.GenerateOTPCode(2000);
             Assert.Equal(2000, code.Length);
             Assert.All(code, c => Assert.Contains(c, set));
+            Assert.All(set, c => Assert.Contains(c, code));
 
             Assert.Matches("^a-[0-9A-Z]{5}\\.xml$", Utils.GetFileNameRandom("a.b.pdf"));
             Assert.Null(Utils.GetFileNameRandom(null));
