@@ -55,11 +55,10 @@ namespace HoaDonTT78.Stubs
                 body = sr.ReadToEnd();
             }
 
-            var reply = new JObject();
+            JObject reply;
             try
             {
-                reply["authorization"] = context.Request.Headers["Authorization"];
-                reply["received"] = JToken.Parse(body);
+                reply = new JObject { ["authorization"] = context.Request.Headers["Authorization"], ["received"] = JToken.Parse(body) };
                 context.Response.StatusCode = 200;
             }
             catch (JsonReaderException ex)
