@@ -235,17 +235,21 @@ namespace HoaDonTT78.Helpers
             return string.Empty;
         }
 
+        // One Random serves every call, so codes made close together do not repeat; it is locked
+        // because Random is not safe to share between threads.
+        private static readonly Random rnd = new Random();
+
         public static string GenerateOTPCode(int intNumOfChar)
         {
             string otpCharacters = "0123456789ABCDEFGHIJKLMNOPQRSTXYZW";
             string otp = string.Empty;
-            Random rnd = new Random();
-            for (int k = 0; k < intNumOfChar; k++)
+            lock (rnd)
             {
-                // Random.Next excludes its upper bound, so Length lets every character be chosen.
-                // Each call seeds a new Random from the clock, so calls made close together can
-                // return the same code.
-                otp = otp + otpCharacters.Substring(rnd.Next(0, otpCharacters.Length), 1);
+                for (int k = 0; k < intNumOfChar; k++)
+                {
+                    // Random.Next excludes its upper bound, so Length lets every character be chosen.
+                    otp = otp + otpCharacters.Substring(rnd.Next(0, otpCharacters.Length), 1);
+                }
             }
             return otp;
         }

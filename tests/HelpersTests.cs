@@ -161,6 +161,10 @@ namespace HoaDonTT78.Helpers.Tests
             Assert.All(code, c => Assert.Contains(c, set));
             Assert.All(set, c => Assert.Contains(c, code));
 
+            // Codes made one after another do not repeat, as a new Random for each call made them do.
+            var codes = Enumerable.Range(0, 300000).Select(i => Utils.GenerateOTPCode(12)).ToList();
+            Assert.Equal(codes.Count, codes.Distinct().Count());
+
             Assert.Matches("^a-[0-9A-Z]{5}\\.xml$", Utils.GetFileNameRandom("a.b.pdf"));
             Assert.Null(Utils.GetFileNameRandom(null));
         }
