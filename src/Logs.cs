@@ -115,10 +115,10 @@ namespace HoaDonTT78.Helpers
         private static string GetPathLogFile(string pathLogFolder)
         {
             //Lấy ngày hiện tại và kết hợp với tên file để ghi file log_yyyyMMdd.txt
-            string logFilePath = string.Format("log_{0}.txt", DateTime.Now.ToString("yyyyMMdd"));
+            string logFileName = string.Format("log_{0}.txt", DateTime.Now.ToString("yyyyMMdd"));
 
             //Xây dựng đường dẫn toàn đến file log
-            var pathLogFile = Path.Combine(pathLogFolder, logFilePath);
+            var pathLogFile = Path.Combine(pathLogFolder, logFileName);
 
             return pathLogFile;
         }
